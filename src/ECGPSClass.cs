@@ -1407,7 +1407,7 @@ namespace ECompasGPS
 		{
 			// The log file sits next to the executable, with its extension replaced by "log";
 			// enabling tracing recreates and truncates it.
-			string result = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string result = System.Reflection.Assembly.GetExecutingAssembly().Location;
 			result = Path.ChangeExtension(result, "log");
 			return result;
 		}

@@ -869,7 +869,7 @@ namespace ECompasGPS
         {
             // The settings file has the same path as the program file, with the extension changed
             // to "ini".
-            string str = Assembly.GetExecutingAssembly().GetName().CodeBase;
+            string str = Assembly.GetExecutingAssembly().Location;
             str = Path.ChangeExtension(str, "ini");
             return str;
         }

@@ -619,7 +619,7 @@ namespace ECompasGPS
 		{
 			// Places the progress file beside the executable, with the same name and an .spt
 			// extension.
-			string filename = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string filename = System.Reflection.Assembly.GetExecutingAssembly().Location;
 			filename = System.IO.Path.ChangeExtension(filename , "spt");
 			return filename;
 		}
