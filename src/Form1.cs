@@ -69,6 +69,7 @@ namespace ECompasGPS
 		public static extern int SetSystemPowerState(string psState, int StateFlags, int Options);
 
 
+		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
 		public class SYSTEM_POWER_STATUS_EX
 		{
 			public byte ACLineStatus;
