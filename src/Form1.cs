@@ -410,7 +410,7 @@ namespace ECompasGPS
 
 			if(Settings.AutoStartGPS)
 			{
-				OpenGPS();
+				GPSActivity = OpenGPS();
 			}
 			else
 			{
