@@ -1312,14 +1312,13 @@ namespace ECompasGPS
 				Longit2 = Longit2 * (-1);
 			}
 			double DLong = Longit2 - Longit1;
-			// Spherical distance with an Earth radius of 6372795 m, rounded to whole metres. Atan
-			// of the ratio loses the quadrant, so distances over a quarter of the circumference
-			// come out wrong in sign.
+			// Spherical distance with an Earth radius of 6372795 m, rounded to whole metres. Atan2
+			// keeps the quadrant, so distances over a quarter of the circumference stay right.
 			Result = Convert.ToInt32(
-				Math.Atan(
+				Math.Atan2(
 					Math.Sqrt(
 						Math.Pow(Math.Cos(Latit2) * Math.Sin(DLong), 2) +
-						Math.Pow(Math.Cos(Latit1) * Math.Sin(Latit2) - Math.Sin(Latit1) * Math.Cos(Latit2) * Math.Cos(DLong), 2)) /
+						Math.Pow(Math.Cos(Latit1) * Math.Sin(Latit2) - Math.Sin(Latit1) * Math.Cos(Latit2) * Math.Cos(DLong), 2)),
 					(Math.Sin(Latit1) * Math.Sin(Latit2) + Math.Cos(Latit1) * Math.Cos(Latit2) * Math.Cos(DLong))) * (6372795));
 			return Result;
 		}
