@@ -606,6 +606,7 @@ namespace ECompasGPS
 				// walks through.
 				cbPorts.SelectedIndex = CheckPosition;
 				button2.Enabled = true;
+				CreateTimer.Enabled = true;	//завершаем сканирование
 			}
 			else
 			{
