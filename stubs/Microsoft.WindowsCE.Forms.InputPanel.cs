@@ -4,6 +4,6 @@ namespace Microsoft.WindowsCE.Forms
 {
 	public class InputPanel : System.ComponentModel.Component
 	{
-		public bool Enabled;
+		public bool Enabled { get; set; }
 	}
 }
