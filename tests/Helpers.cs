@@ -92,6 +92,8 @@ namespace ECompasGPS.Tests
 		public void Dispose()
 		{
 			Helpers.End(socat);
+			File.Delete(A);
+			File.Delete(B);
 		}
 	}
 }
