@@ -68,7 +68,7 @@ namespace OpenNETCF.IO.Serial.GPS
 		/// </summary>
 		public void Start()
 		{
-			if (reader != null) return;
+			if (reader != null && reader.IsAlive) return;
 			reader = new Thread(Read);
 			reader.IsBackground = true;
 			reader.Start();
