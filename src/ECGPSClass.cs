@@ -425,6 +425,7 @@ namespace ECompasGPS
 		/// </summary>
 		public void ClosePort()
 		{
+			IsActive = false;
 			if (GPSPort != null)
 			{
 				GPSPort.Stop();

@@ -518,6 +518,7 @@ namespace ECompasGPS
 				if(GPSActivity)
 				{
 					GPSActivity = false;
+					GPS.ClosePort();
 					LoadBmpGPSStatus(-2);					
 
 					TrackingBtn.Pushed = false;

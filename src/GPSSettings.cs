@@ -611,6 +611,7 @@ namespace ECompasGPS
 			else
 			{
 				label2.Text = "GPS on port "+GPSPort.PortName+" is NOT found";
+				GPSPort.ClosePort();
 				CheckPosition++;
 				CreateTimer.Enabled = true;	//пытаемся создать следующий порт
 			}
@@ -627,8 +628,9 @@ namespace ECompasGPS
 
 		private void GPSSettings_Deactivate(object sender, System.EventArgs e)
 		{
-			// Closes any port left open by a scan when the form loses focus.
-			if(GPSPort!=null)
+			// Closes any port left open by a scan when the form loses focus. A port still waiting
+			// for AnalyzeTimer is left to the scan.
+			if(GPSPort!=null && !AnalyzeTimer.Enabled)
 			{
 				if(GPSPort.IsActive)
 				{

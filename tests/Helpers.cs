@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -42,6 +43,37 @@ namespace ECompasGPS.Tests
 				Thread.Sleep(20);
 			}
 			return done();
+		}
+
+		/// <summary>
+		/// A private field of one of the program's forms
+		/// </summary>
+		public static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		/// <summary>
+		/// Presses a button of Form1's toolbar as a click does
+		/// </summary>
+		public static void Press(Form1 form, string button)
+		{
+			ToolBarButtonClickEventArgs click = new ToolBarButtonClickEventArgs((ToolBarButton)Field(form, button));
+			typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field(form, "toolBar"), new object[] { click });
+		}
+
+		/// <summary>
+		/// Whether this process still holds the file open
+		/// </summary>
+		public static bool IsOpen(string path)
+		{
+			ProcessStartInfo find = new ProcessStartInfo("find", "-L /proc/" + Process.GetCurrentProcess().Id + "/fd -maxdepth 1 -samefile " + path) { UseShellExecute = false, RedirectStandardOutput = true };
+			using (Process process = Process.Start(find))
+			{
+				string found = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				return found.Length > 0;
+			}
 		}
 
 		public static Process Start(string program, string arguments)

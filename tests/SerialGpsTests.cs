@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -48,7 +49,37 @@ namespace ECompasGPS.Tests
 		}
 
 		[Fact]
-		public void AutoSearchSelectsThePortThatDeliversData()
+		public void TurningGpsOffClosesThePort()
+		{
+			string ini = Helpers.BesideProgram("ini");
+			using (PtyPair pty = new PtyPair())
+			{
+				ECompasGPSSettingsClass settings = new ECompasGPSSettingsClass();
+				settings.GPSPortName = pty.A;
+				settings.AutoStartGPS = true;
+				settings.SaveSettings();
+				try
+				{
+					using (Form1 form = new Form1())
+					{
+						form.Show();
+						ECGPSClass gps = (ECGPSClass)Helpers.Field(form, "GPS");
+						Assert.True(gps.IsActive);
+
+						Helpers.Press(form, "gpsActivitybtn");
+						Assert.False(gps.IsActive);
+						Assert.True(Helpers.Pump(() => !Helpers.IsOpen(pty.A), 3));
+					}
+				}
+				finally
+				{
+					File.Delete(ini);
+				}
+			}
+		}
+
+		[Fact]
+		public void AutoSearchLetsSilentPortsGoAndSelectsThePortThatDeliversData()
 		{
 			int n = 90;
 			while (File.Exists("/dev/ttyUSB" + n)) n++;
@@ -58,14 +89,23 @@ namespace ECompasGPS.Tests
 			using (PtyPair pty = new PtyPair("/dev/ttyUSB" + n))
 			using (GPSSettings form = new GPSSettings())
 			{
+				form.Show();
+				ComboBox ports = (ComboBox)form.Controls["cbPorts"];
+				Button search = (Button)form.Controls["button2"];
+				System.Windows.Forms.Timer analyze = (System.Windows.Forms.Timer)Helpers.Field(form, "AnalyzeTimer");
+				search.PerformClick();
+				Assert.True(Helpers.Pump(() => search.Enabled, 4 * ports.Items.Count + 10));
+				Assert.True(Helpers.Pump(() => !Helpers.IsOpen(pty.A), 3));
+
 				bool done = false;
 				Thread receiver = new Thread(() => { while (!done) { pty.Write(GGA); Thread.Sleep(200); } });
 				receiver.Start();
 				try
 				{
-					form.Show();
-					ComboBox ports = (ComboBox)form.Controls["cbPorts"];
-					((Button)form.Controls["button2"]).PerformClick();
+					search.PerformClick();
+					// the form loses focus while a port waits for its data
+					Assert.True(Helpers.Pump(() => analyze.Enabled, 10));
+					typeof(Form).GetMethod("OnDeactivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { EventArgs.Empty });
 					Assert.True(Helpers.Pump(() => pty.A.Equals(ports.SelectedItem) && !File.Exists(spt), 4 * ports.Items.Count + 10));
 				}
 				finally
