@@ -590,8 +590,8 @@ namespace ECompasGPS
 				string lfilename = GetPrtFileName();
 				FileInfo lfi = new FileInfo(lfilename);
 				if(lfi.Exists) lfi.Delete();
+				pAccessType.Enabled = true;
 			}
-			pAccessType.Enabled = true;
 
 		}
 
