@@ -483,9 +483,9 @@ namespace ECompasGPS
 			while (nmeaSentence.Length > 0 && nmeaSentence[0] != '$')
 				nmeaSentence = nmeaSentence.Substring(1);
 
-			// At least "$" plus a two-letter talker and three-letter type are needed before
-			// Substring(1, 2) and Substring(2, 3) can run.
-			if (nmeaSentence.Length < 6) return;
+			// At least "$" plus a two-letter talker, a three-letter type and the comma after it
+			// are needed before Substring(2, 3) and Substring(6) can run.
+			if (nmeaSentence.Length < 7) return;
 			if (nmeaSentence[0] != '$') return;
 			string s1 = nmeaSentence.Substring(1);
 

@@ -133,6 +133,7 @@ namespace ECompasGPS.Tests
 			ECGPSClass gps = new ECGPSClass(null);
 			gps.ParseSentence(Helpers.Nmea(GGA).Replace("*", "0*"));
 			gps.ParseSentence(Helpers.Nmea(GGA.Replace("GPGGA", "GLGGA")));
+			gps.ParseSentence("$GPGGA");
 			Assert.False(gps.HaveGPSData);
 
 			gps.DataFormat = DataFormatType.GlonasDataFormat;
