@@ -1078,8 +1078,13 @@ namespace ECompasGPS
 			// and only while no GGA has been seen.
 			if (!haveGGA)
 			{
-				// Положительный статус A - и данные точные
+				// Положительный статус A - и данные точные, иначе данных о местоположении нет
 				if (fields[1] == "A") GPSQuality = GPSQualityType.GPSModePositionFixed;
+				else
+				{
+					GPSQuality = GPSQualityType.PositionNotFixed;
+					return IsOk;
+				}
 
 				Latitude.Value.ConvertFromString(fields[2]);
 
