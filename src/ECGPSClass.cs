@@ -1150,6 +1150,13 @@ namespace ECompasGPS
 		private void RecalcDirection()
 		{
 			PrevsUTCTime = sUTCTime;
+			// Before the first fix there is no previous point; the fix only starts the first segment.
+			if (PrevLatitude.Value.DegreeCoord() == 0 && PrevLongitude.Value.DegreeCoord() == 0)
+			{
+				PrevLatitude.Assign(Latitude);
+				PrevLongitude.Assign(Longitude);
+				return;
+			}
 			// Positions within 1e-7 degrees of the previous one give no usable bearing, so the
 			// direction is left unchanged.
 			if ((Math.Abs(PrevLatitude.Value.DegreeCoord() - Latitude.Value.DegreeCoord()) < 0.0000001) && (Math.Abs(PrevLongitude.Value.DegreeCoord() - Longitude.Value.DegreeCoord()) < 0.0000001))
