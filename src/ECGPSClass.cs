@@ -119,8 +119,9 @@ namespace ECompasGPS
 				fTracing = value;
 				if (fTracing)
 				{
-					// CreateText truncates any earlier log; setting Tracing to true twice leaves
-					// the first writer open without a reference.
+					// CreateText truncates any earlier log; a writer still open from an earlier
+					// call is closed first.
+					if (writer != null) writer.Close();
 					writer = File.CreateText(GetTrcFileName());
 				}
 				else
