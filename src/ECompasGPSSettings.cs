@@ -655,6 +655,9 @@ namespace ECompasGPS
             if(!File.Exists(ini)) { return result; }
             
             StreamReader reader = File.OpenText(ini);
+            // A value that cannot be parsed throws; the file is closed all the same.
+            try
+            {
 
             // Only one of the version branches below can run. Its loop ends with s equal to null,
             // so the header checks that follow it never match.
@@ -752,7 +755,11 @@ namespace ECompasGPS
                 }
             }
 
-            reader.Close();
+            }
+            finally
+            {
+                reader.Close();
+            }
 
             result = true;
 
