@@ -689,9 +689,10 @@ namespace ECompasGPS
                 if (System.Windows.Forms.MessageBox.Show("Деактивировать временно устройство?", "Деактивация", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question, System.Windows.Forms.MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.Yes)
 
 				{
-					// Options 1 forces the power state. A double-click on the form turns the
-					// device back on, but only when LockBtn is pushed.
+					// Options 1 forces the power state. LockBtn stays pushed, so a double-click on
+					// the form turns the device back on.
 					SetSystemPowerState(null, Form1.POWER_STATE_OFF, 1);
+					LockBtn.Pushed = true;
 				}
 			}
 
