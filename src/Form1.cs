@@ -620,6 +620,7 @@ namespace ECompasGPS
 				}
 				
 
+				SettingsFrm.Dispose();
 				SettingsFrm = null;
 			}
 			
@@ -644,6 +645,7 @@ namespace ECompasGPS
 				plist.CurrentLongitude.Assign(GPS.Longitude);
 				plist.ShowDialog();
 
+				plist.Dispose();
 				plist = null;
 
 				Settings.SaveSettings();
@@ -681,6 +683,7 @@ namespace ECompasGPS
 				Afrm.Owner = this;
 				Afrm.ShowDialog();
 
+				Afrm.Dispose();
 				Afrm = null;
 			}
 
@@ -713,6 +716,7 @@ namespace ECompasGPS
 						CurrentTimer = System.DateTime.Now.AddSeconds(timerfrm.Value.Hour * 60 * 60 + timerfrm.Value.Minute * 60 + timerfrm.Value.Second);
 						TimerBtn.Pushed = !TimerBtn.Pushed;
 					}
+					timerfrm.Dispose();
 					timerfrm = null;
 				}
 				else
@@ -909,11 +913,12 @@ namespace ECompasGPS
 
 			// The bitmap is recreated when the picture box is resized or after a toolbar action or
 			// resize sets FirstDraw. In the FirstDraw case the bitmap is form-sized. The old
-			// Graphics is disposed only after the new bitmap exists, and the previous bitmap is
-			// dropped without Dispose.
+			// Graphics and the previous bitmap are disposed before the new bitmap is made.
 			if((image.Height != pictureBox.Height) || (image.Width != pictureBox.Width) || FirstDraw)
 			{
 
+				g.Dispose();
+				image.Dispose();
 				image = null;
 
 				if(FirstDraw)
@@ -925,7 +930,6 @@ namespace ECompasGPS
 					image = new Bitmap(pictureBox.Width,pictureBox.Height);
 				}
 
-				g.Dispose();
 				g = Graphics.FromImage(image);
 			}
 
@@ -1301,6 +1305,7 @@ namespace ECompasGPS
 
 			#endregion
 			
+			f.Dispose();
 
 			// The finished bitmap is painted by OnPaintBackground at the picture-box position. The
 			// picture box itself is hidden.
