@@ -415,7 +415,7 @@ namespace ECompasGPS
 			{
 				// The error is shown to the user and then rethrown, so callers still see the
 				// exception.
-				MessageBox.Show(PortName + " Error: " + ex.Message.ToString());
+				MessageBox.Show(PortName + " Error: " + ex.Message);
 				throw;
 			}
 			return result;
@@ -1023,7 +1023,7 @@ namespace ECompasGPS
 			string s = "";
 			double max = 0;
 			int xv = 0;
-			xv = Convert.ToInt32(deltasize / 3);
+			xv = deltasize / 3;
 			for (int j = xv; j > 0; j--)
 			{
 				max = 0;

@@ -62,7 +62,7 @@ namespace ECompasGPS
             // Example: 55°45' with fraction 0.5 gives 55 + 45/60 + 0.5/60 = 55.7583 degrees.
             double result;
 
-            result = iDegree + (double)iMinute / 60.0 + iPartMinute / 60.0;
+            result = iDegree + iMinute / 60.0 + iPartMinute / 60.0;
 
             return result;
         }

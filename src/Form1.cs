@@ -951,8 +951,8 @@ namespace ECompasGPS
 
 			int RadarRange = DrawRange - delta * 2;
 
-			int div = Convert.ToInt32(RadarRange / 4);
-			int div2 = Convert.ToInt32(RadarRange / 8);
+			int div = RadarRange / 4;
+			int div2 = RadarRange / 8;
 			int compasdelta = Convert.ToInt32(DrawRange * 0.2);
 			int rectwidth = Convert.ToInt32(DrawRange * 0.061);
 			int rectheight = Convert.ToInt32(DrawRange * 0.061);
@@ -975,27 +975,27 @@ namespace ECompasGPS
 			#region Compass
 			
 			brush.Color = Color.CornflowerBlue; //Compass second shadow
-			Point[] dpoints1 = {new Point(Convert.ToInt32(DrawRange / 2) + 1, 1), 
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1, Convert.ToInt32(DrawRange / 2)),
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1 - compasdelta, Convert.ToInt32(DrawRange / 2))};
+			Point[] dpoints1 = {new Point(DrawRange / 2 + 1, 1), 
+								  new Point(DrawRange / 2 + 1, DrawRange / 2),
+								  new Point(DrawRange / 2 + 1 - compasdelta, DrawRange / 2)};
 			g.FillPolygon(brush, RotateToAngle(dpoints1,GPS.Direction.Value, DrawRange));
 
 			brush.Color = Color.RoyalBlue; //Compass first shadow
-			Point[] dpoints2 = {new Point(Convert.ToInt32(DrawRange / 2) + 1, 1), 
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1, Convert.ToInt32(DrawRange / 2)),
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1 + compasdelta, Convert.ToInt32(DrawRange / 2))};
+			Point[] dpoints2 = {new Point(DrawRange / 2 + 1, 1), 
+								  new Point(DrawRange / 2 + 1, DrawRange / 2),
+								  new Point(DrawRange / 2 + 1 + compasdelta, DrawRange / 2)};
 			g.FillPolygon(brush, RotateToAngle(dpoints2,GPS.Direction.Value, DrawRange));
 
 			brush.Color = Color.Red;
-			Point[] dpoints3 = {new Point(Convert.ToInt32(DrawRange / 2) + 1, DrawRange - 1), 
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1, Convert.ToInt32(DrawRange / 2)),
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1 - compasdelta, Convert.ToInt32(DrawRange / 2))};
+			Point[] dpoints3 = {new Point(DrawRange / 2 + 1, DrawRange - 1), 
+								  new Point(DrawRange / 2 + 1, DrawRange / 2),
+								  new Point(DrawRange / 2 + 1 - compasdelta, DrawRange / 2)};
 			g.FillPolygon(brush, RotateToAngle(dpoints3,GPS.Direction.Value, DrawRange));
 
 			brush.Color = Color.DarkRed;
-			Point[] dpoints = {new Point(Convert.ToInt32(DrawRange / 2) + 1, DrawRange - 1), 
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1, Convert.ToInt32(DrawRange / 2)),
-								  new Point(Convert.ToInt32(DrawRange / 2) + 1 + compasdelta, Convert.ToInt32(DrawRange / 2))};
+			Point[] dpoints = {new Point(DrawRange / 2 + 1, DrawRange - 1), 
+								  new Point(DrawRange / 2 + 1, DrawRange / 2),
+								  new Point(DrawRange / 2 + 1 + compasdelta, DrawRange / 2)};
 			g.FillPolygon(brush, RotateToAngle(dpoints,GPS.Direction.Value, DrawRange));
 
 
@@ -1005,8 +1005,8 @@ namespace ECompasGPS
 
 			g.FillEllipse(brush, 1  + delta , 1 + delta , RadarRange, RadarRange);
 			g.DrawEllipse(pen, 1 + delta, 1 + delta, RadarRange, RadarRange);
-			g.DrawLine(pen, 1 + delta, Convert.ToInt32(RadarRange / 2) + 1+ delta, RadarRange  + delta, Convert.ToInt32(RadarRange / 2) + 1+ delta);
-			g.DrawLine(pen, Convert.ToInt32(RadarRange / 2) +1 + delta, 1+ delta, Convert.ToInt32(RadarRange / 2) + 1+ delta, RadarRange + delta);
+			g.DrawLine(pen, 1 + delta, RadarRange / 2 + 1+ delta, RadarRange  + delta, RadarRange / 2 + 1+ delta);
+			g.DrawLine(pen, RadarRange / 2 +1 + delta, 1+ delta, RadarRange / 2 + 1+ delta, RadarRange + delta);
 			g.DrawEllipse(pen, 1 + div + delta , 1 + div + delta, RadarRange - div * 2, RadarRange - div * 2);
 			g.DrawEllipse(pen, 1 + div2 + delta, 1 + div2 + delta, RadarRange - div2* 2, RadarRange - div2 * 2);
 			g.DrawEllipse(pen, 1 + div + div2 + delta, 1 + div + div2 + delta, RadarRange - (div2 + div) * 2, RadarRange - (div2 + div) * 2);
@@ -1072,7 +1072,7 @@ namespace ECompasGPS
 				}
 
 				brush.Color = Color.DarkGreen;
-				g.DrawString(Convert.ToString(scaledvalue) + "м",f,brush,delta + 3,Convert.ToInt32(DrawRange / 2));
+				g.DrawString(Convert.ToString(scaledvalue) + "м",f,brush,delta + 3,DrawRange / 2);
 
 				// Converts the scale from metres per full radius to metres per pixel. For example,
 				// with RadarRange 160 and a 250 m scale this is 250 / 79, about 3.16 m per pixel.
@@ -1093,11 +1093,11 @@ namespace ECompasGPS
 			pen.Color = Color.DarkGreen;
 			brush.Color = Color.Black;
 						
-			g.FillRectangle(brush, Convert.ToInt32(DrawRange / 2)- rectwidth, 1, rectwidth * 2, rectheight);
-			g.DrawRectangle(pen, Convert.ToInt32(DrawRange / 2) - rectwidth, 1, rectwidth * 2, rectheight);
+			g.FillRectangle(brush, DrawRange / 2 - rectwidth, 1, rectwidth * 2, rectheight);
+			g.DrawRectangle(pen, DrawRange / 2 - rectwidth, 1, rectwidth * 2, rectheight);
 
 			brush.Color = Color.DarkGreen;			
-			RectangleF rectf = new RectangleF(Convert.ToInt32(DrawRange / 2) - rectwidth, 1, rectwidth * 2, rectheight);	
+			RectangleF rectf = new RectangleF(DrawRange / 2 - rectwidth, 1, rectwidth * 2, rectheight);	
 			brush.Color = Color.Lime;
 			g.DrawString(" " + Convert.ToString((int)GPS.Direction.Value) + "°", f,brush,rectf);
 
@@ -1239,7 +1239,7 @@ namespace ECompasGPS
 					// The fill width is proportional to the charge, with at least 1 px for any
 					// nonzero charge. For example, a 40 px box at 50% gives (40 - 8) * 50 / 100 =
 					// 16 px. The fill is right-aligned inside the outline.
-					int RectangleW = (int)((rectpower.Width - 8)* PowerStatus / 100);
+					int RectangleW = (rectpower.Width - 8)* PowerStatus / 100;
 					if((PowerStatus > 0) && (RectangleW == 0))
 						RectangleW = 1;
 
@@ -1400,13 +1400,13 @@ namespace ECompasGPS
 			// device and keeps pointing north.
 			Angle = ((360 - (Angle + MyAngle))/ 180 * Math.PI);
 
-			double delta;
+			int delta;
 
-			delta = Convert.ToInt32(DrawRange / 2);
+			delta = DrawRange / 2;
 
-			PointList[0] = RotatePointToAngle(PointList[0],Angle,(int)delta);
-			PointList[1] = RotatePointToAngle(PointList[1],Angle,(int)delta);
-			PointList[2] = RotatePointToAngle(PointList[2],Angle,(int)delta);
+			PointList[0] = RotatePointToAngle(PointList[0],Angle,delta);
+			PointList[1] = RotatePointToAngle(PointList[1],Angle,delta);
+			PointList[2] = RotatePointToAngle(PointList[2],Angle,delta);
 			return PointList;
 		}
 

@@ -578,7 +578,7 @@ namespace ECompasGPS
 				catch(Exception ex)
 				{
 					CheckPosition++;
-					label2.Text = "Error "+name+": "+ex.Message.ToString();
+					label2.Text = "Error "+name+": "+ex.Message;
 					CreateTimer.Enabled = true;	//пытаемся создать следующий порт
 				}
 			}
