@@ -1022,8 +1022,7 @@ namespace ECompasGPS
 			double result = 0;
 			string s = "";
 			double max = 0;
-			int xv = 0;
-			xv = deltasize / 3;
+			int xv = deltasize / 3;
 			for (int j = xv; j > 0; j--)
 			{
 				max = 0;

@@ -90,10 +90,8 @@ namespace ECompasGPS
         /// <param name="s">Координата в виде строки DegMin.PartMinute</param>
         public void ConvertFromString(string s)
         {
-            string s1;
             string[] a;
-            s1 = s.Substring(0);
-            a = s1.Split(new char[] { '.' });
+            a = s.Split(new char[] { '.' });
             // The last two digits before the point are minutes and everything before them is
             // degrees. Example: "5545.1234" gives 55 degrees and 45 minutes. The text needs at
             // least two digits before the point and must contain a point; otherwise Substring or
@@ -111,8 +109,6 @@ namespace ECompasGPS
             // Putting "0." in front turns the digits after the point into a fraction of a minute.
             // Example: "1234" gives 0.1234.
             iPartMinute = Convert.ToDouble("0." + a[1], nfi);
-
-            s = iPartMinute.ToString();
         }
         /// <summary>
         /// Преобразует координату в формат Deg°Min'Sec"
@@ -120,17 +116,13 @@ namespace ECompasGPS
         /// <returns>Координата в формате Deg°Min'Sec"</returns>
         public override string ToString()
         {
-            string s1;
             double iSec;
 
             // Seconds come from the fraction of a minute. Example: 0.5 of a minute gives 30.00
             // seconds, printed with two decimals in the current culture.
             iSec = 60 * iPartMinute;
 
-            System.Globalization.NumberFormatInfo nfi = new System.Globalization.NumberFormatInfo();
-            nfi.NumberDecimalDigits = 2;
-
-            return s1 = Convert.ToString(iDegree) + "°" +
+            return Convert.ToString(iDegree) + "°" +
                         Convert.ToString(iMinute) + "΄" +
                         string.Format("{0:f2}", iSec) + "˝";
         }

@@ -1394,11 +1394,10 @@ namespace ECompasGPS
 		/// </summary>
 		private Point[] RotateToAngle(Point [] PointList, double Angle, int DrawRange)
 		{
-			double MyAngle = 0;
 			// Converts a compass heading in degrees to radians for a counter-rotation: heading 90
 			// gives (360 - 90) / 180 * PI, about 4.71 rad, so the needle turns opposite to the
 			// device and keeps pointing north.
-			Angle = ((360 - (Angle + MyAngle))/ 180 * Math.PI);
+			Angle = ((360 - Angle)/ 180 * Math.PI);
 
 			int delta;
 
@@ -1492,8 +1491,6 @@ namespace ECompasGPS
 			{
 				SYSTEM_POWER_STATUS_EX PowerStatus = new SYSTEM_POWER_STATUS_EX();
 				GetSystemPowerStatusEx(PowerStatus, true); 
-
-				string s =  PowerStatus.BatteryLifePercent.ToString();
 
 				if(PowerStatus.ACLineStatus == 1)
 				{
