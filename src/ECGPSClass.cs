@@ -590,11 +590,11 @@ namespace ECompasGPS
 			nf.NumberDecimalSeparator = ".";
 
 			decimal ang = Convert.ToDecimal(fields[0], nf);
-			bool rrb = fields[1][0] == 'R';
+			bool relative = fields[1][0] == 'R';
 			decimal sp = Convert.ToDecimal(fields[2], nf);
 			string un = fields[3];
 
-			OnMwv(new MwvEventArgs(ang, rrb, sp, un));
+			OnMwv(new MwvEventArgs(ang, relative, sp, un));
 		}
 
 		/// <summary>
@@ -1013,17 +1013,17 @@ namespace ECompasGPS
 
 		/// <summary>
 		/// Trimmed mean of the deltas: removes the deltasize/3 largest absolute values by zeroing
-		/// them, then divides the remaining sum by deltasize - xv. With 6 entries, xv = 2: deltas
-		/// {0, 0.1, -0.2, 3, 0.1, -5} lose -5 and 3, leaving 0.0 / 4 = 0. Modifies the caller's
-		/// array in place.
+		/// them, then divides the remaining sum by deltasize - trimmed. With 6 entries, trimmed = 2:
+		/// deltas {0, 0.1, -0.2, 3, 0.1, -5} lose -5 and 3, leaving 0.0 / 4 = 0. Modifies the
+		/// caller's array in place.
 		/// </summary>
 		private double GetAVG(double[] delta, int deltasize)
 		{
 			double result = 0;
 			string s = "";
 			double max = 0;
-			int xv = deltasize / 3;
-			for (int j = xv; j > 0; j--)
+			int trimmed = deltasize / 3;
+			for (int j = trimmed; j > 0; j--)
 			{
 				max = 0;
 				for (int i = 0; i < deltasize; i++)
@@ -1051,9 +1051,9 @@ namespace ECompasGPS
 			}
 			// Guards against division by zero when every entry was trimmed; with deltasize 0 both
 			// sides are 0 and the result is 0.
-			if (deltasize != xv)
+			if (deltasize != trimmed)
 			{
-				result = result / (deltasize - xv);
+				result = result / (deltasize - trimmed);
 			}
 			else
 			{
